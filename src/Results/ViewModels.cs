@@ -35,7 +35,7 @@ public class FrameJsonResult : ActionResult, Microsoft.AspNetCore.Mvc.Infrastruc
     {
         // This always sets status 500 and places the exception message under a msg key.
         StatusCode = 500;
-        _value = "{\"msg\":\"" + ex.Message + "\"}";
+        _value = "{\"msg\":" + JsonSerializer.Serialize(ex.Message) + "}";
     }
     /// <summary>
     /// 对象序列成json
@@ -52,7 +52,7 @@ public class FrameJsonResult : ActionResult, Microsoft.AspNetCore.Mvc.Infrastruc
     public FrameJsonResult(int rs, object value)
     {
         StatusCode = rs;
-        _value = "{\"data\":{" + JsonSerializer.Serialize(value, value.GetType()) + "}}";
+        _value = "{\"data\":" + JsonSerializer.Serialize(value, value.GetType()) + "}";
     }
     public FrameJsonResult(string key, object value)
     {
@@ -77,9 +77,9 @@ public class FrameJsonResult : ActionResult, Microsoft.AspNetCore.Mvc.Infrastruc
     public FrameJsonResult(int code, string key, string value)
     {
         StatusCode = code;
-        // Here the value is wrapped in quotes, so it always becomes a JSON string. For example,
+        // Here the value is serialised as an escaped JSON string. For example,
         // key "msg" with value "ok" gives {"msg":"ok"}.
-        var jsonValue = $"{{\"{key}\":\"" + value + "\"}";
+        var jsonValue = $"{{\"{key}\":" + JsonSerializer.Serialize(value) + "}";
         _value = jsonValue;
     }
     public FrameJsonResult(int code, string key, object value)
