@@ -221,13 +221,14 @@ public class PGUserService : IUserDBService
             Value = DBNull.Value,
             Direction = System.Data.ParameterDirection.InputOutput
         };
-        // This returns the row count from ExecuteNonQuery, not the rs output the procedure writes.
-        return await PGDBHelp.ExecuteNonQueryAsync(_conn, "call public.save_user_themes(@uno, @sno, @sdata, @rs);", [
+        // This returns the rs output the procedure writes.
+        await PGDBHelp.ExecuteNonQueryAsync(_conn, "call public.save_user_themes(@uno, @sno, @sdata, @rs);", [
             new NpgsqlParameter("uno", NpgsqlTypes.NpgsqlDbType.Varchar) { Value = userNo },
             new NpgsqlParameter("sno", NpgsqlTypes.NpgsqlDbType.Varchar) { Value = _appNo },
             new NpgsqlParameter("sdata", NpgsqlTypes.NpgsqlDbType.Jsonb) { Value = themes },
             rsPar
         ]);
+        return (int)rsPar.Value;
     }
 
     public async Task<string?> GetAllSystem()
