@@ -11,7 +11,7 @@ public class ResultsTests
     /// <summary>
     /// Runs a result on a fresh context and reads back status, content type and body.
     /// </summary>
-    internal static async Task<(int Status, string? Type, string Body)> Run(IActionResult result)
+    private static async Task<(int Status, string? Type, string Body)> Run(IActionResult result)
     {
         var http = new DefaultHttpContext();
         http.Response.Body = new MemoryStream();
