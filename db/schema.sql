@@ -105,19 +105,19 @@ language sql stable as $$
 $$;
 
 -- Replaces the roles of the users given: 1, or 404 with nothing saved where there are none.
-create function public.set_roles(unos varchar[], roles jsonb) returns integer
+create function public.set_roles(unos varchar[], roles jsonb) returns smallint
 language sql as $$
     delete from "userRole" where "userNo" = any(unos);
     insert into "userRole" select u, r->>'systemNo', r->>'roleName' from unnest(unos) u, jsonb_array_elements(roles) r;
-    select case when cardinality(unos) > 0 then 1 else 404 end;
+    select case when cardinality(unos) > 0 then 1 else 404 end::smallint;
 $$;
 
-create procedure public.save_user_roles(sdata jsonb, INOUT rs integer)
+create procedure public.save_user_roles(sdata jsonb, INOUT rs smallint)
 language sql as $$
     select public.set_roles(array(select "userNo" from users where "userNo" = sdata->>'userNo'), sdata->'roles');
 $$;
 
-create procedure public.save_job_roles(sdata jsonb, INOUT rs integer)
+create procedure public.save_job_roles(sdata jsonb, INOUT rs smallint)
 language sql as $$
     select public.set_roles(array(select "userNo" from users where "jobNo" = sdata->>'jobNo'), sdata->'roles');
 $$;

@@ -281,7 +281,7 @@ public class PGUserService : IUserDBService
             new NpgsqlParameter("sdata", NpgsqlTypes.NpgsqlDbType.Jsonb) { Value = data },
             param
         ]);
-        return (int)param.Value;
+        return (short)param.Value;
 
     }
     public async Task<int?> UpdateUserRolesForJobRoles(string data)
@@ -296,7 +296,7 @@ public class PGUserService : IUserDBService
             new NpgsqlParameter("sdata", NpgsqlTypes.NpgsqlDbType.Jsonb) { Value = data },
             param
         ]);
-        return (int)param.Value;
+        return (short)param.Value;
 
     }
 
