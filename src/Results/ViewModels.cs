@@ -57,15 +57,13 @@ public class FrameJsonResult : ActionResult, Microsoft.AspNetCore.Mvc.Infrastruc
     public FrameJsonResult(string key, object value)
     {
         // The value is serialised by its runtime type, so derived-type members are included.
-        var jsonValue = $"{{\"{key}\":" + JsonSerializer.Serialize(value, value.GetType()) + "}";
-        _value = jsonValue;
+        _value = $"{{\"{key}\":" + JsonSerializer.Serialize(value, value.GetType()) + "}";
     }
     public FrameJsonResult(string key, string value)
     {
         // The value is inserted as raw JSON. For example, key "n" with value "[1]" gives
         // {"n":[1]}.
-        var jsonValue = $"{{\"{key}\":" + value + "}";
-        _value = jsonValue;
+        _value = $"{{\"{key}\":" + value + "}";
     }
 
     /// <summary>
@@ -79,14 +77,12 @@ public class FrameJsonResult : ActionResult, Microsoft.AspNetCore.Mvc.Infrastruc
         StatusCode = code;
         // Here the value is serialised as an escaped JSON string. For example,
         // key "msg" with value "ok" gives {"msg":"ok"}.
-        var jsonValue = $"{{\"{key}\":" + JsonSerializer.Serialize(value) + "}";
-        _value = jsonValue;
+        _value = $"{{\"{key}\":" + JsonSerializer.Serialize(value) + "}";
     }
     public FrameJsonResult(int code, string key, object value)
     {
         StatusCode = code;
-        var jsonValue = $"{{\"{key}\":" + JsonSerializer.Serialize(value, value.GetType()) + "}";
-        _value = jsonValue;
+        _value = $"{{\"{key}\":" + JsonSerializer.Serialize(value, value.GetType()) + "}";
     }
     public int? StatusCode { get; set; }
 
@@ -111,8 +107,7 @@ public class FrameJsonResult : ActionResult, Microsoft.AspNetCore.Mvc.Infrastruc
         // A null or empty body writes nothing, but the content type and status are still set.
         if (!string.IsNullOrEmpty(_value))
         {
-            var res = System.Text.Encoding.UTF8.GetBytes(_value);
-            await response.Body.WriteAsync(res);
+            await response.Body.WriteAsync(System.Text.Encoding.UTF8.GetBytes(_value));
         }
     }
 }
@@ -164,8 +159,7 @@ public class FrameResult : ActionResult, Microsoft.AspNetCore.Mvc.Infrastructure
         }
         if (!string.IsNullOrEmpty(_value))
         {
-            var res = System.Text.Encoding.UTF8.GetBytes(_value);
-            await response.Body.WriteAsync(res);
+            await response.Body.WriteAsync(System.Text.Encoding.UTF8.GetBytes(_value));
         }
     }
 }
